@@ -347,6 +347,21 @@ namespace ObsaDex.Snagit.ScreencastOutput
             return !string.IsNullOrEmpty(filePath);
         }
 
+        private bool GetImageFilePath(out string filePath)
+        {
+            // A viewable type is kept and any other is saved as PNG, to a new temp file.
+            filePath = string.Empty;
+            var imageDoc = _iSnagit.SelectedDocument as ISnagItImageDocument;
+            if (imageDoc == null)
+            {
+                return false;
+            }
+            snagImageFileType fileType = IsViewableImageType(imageDoc.ImageFileType) ? imageDoc.ImageFileType : snagImageFileType.snagImageFileTypePNG;
+            filePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + GetExtensionForFileType(fileType));
+            imageDoc.SaveImage(filePath, fileType);
+            return true;
+        }
+
         /// <summary>
         /// Unlisted file types return null, so callers must handle a missing extension.
         /// </summary>
