@@ -60,7 +60,7 @@ namespace Tests
         [Fact]
         public void VideoGivesItsOwnFileAndOtherDocumentsNothing()
         {
-            string video = Path.Combine(Directory.GetCurrentDirectory(), "clip.mp4");
+            string video = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "clip.mp4");
             File.WriteAllText(video, "video");
 
             Assert.Equal(video, SharedPath(video, new List<string> { ".png" }));

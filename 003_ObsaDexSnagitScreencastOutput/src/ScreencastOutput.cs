@@ -559,8 +559,8 @@ namespace ObsaDex.Snagit.ScreencastOutput
                 else
                 {
                     _loginErrorLabel.Visible = true;
-                    // Resetting to None keeps the dialog open after a failed sign-in. The send
-                    // button's own DialogResult of OK would otherwise close it.
+                    // None keeps the dialog open after a failed sign-in; the send button has no
+                    // DialogResult of its own, since setting one closes a modal form at once.
                     DialogResult = DialogResult.None;
                 }
             }
@@ -683,7 +683,6 @@ namespace ObsaDex.Snagit.ScreencastOutput
             // _sendButton
             // 
             resources.ApplyResources(_sendButton, "_sendButton");
-            _sendButton.DialogResult = System.Windows.Forms.DialogResult.OK;
             _sendButton.Name = "_sendButton";
             _sendButton.UseVisualStyleBackColor = true;
             _sendButton.Click += new System.EventHandler(this._sendButton_Click);

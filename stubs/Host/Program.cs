@@ -18,7 +18,6 @@ namespace Host
         private const string Usage = "usage: Host.exe [--prefs DIR] [--editor] menu | output FILE | select N [FILE] | options | cancel FILE | toaster FILE | path FILE [EXTENSION ...]";
 
         private CScreencastCOMOutput _output;
-        private bool _cancelAtFirstProgress;
         private DateTime _lastHeard;
 
         public ISnagItDocument SelectedDocument { get; set; }
@@ -26,6 +25,9 @@ namespace Host
         public bool IsFromEditor { get; set; }
         public string PreferencesDir { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ObsaDex", "Snagit");
         public string PackageDir => AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>Whether the first progress report of an output cancels it.</summary>
+        public bool CancelAtFirstProgress { get; set; }
 
         /// <summary>The last completion the plug-in reported, null before any.</summary>
         public bool? Completed { get; private set; }
@@ -59,9 +61,9 @@ namespace Host
         {
             _lastHeard = DateTime.Now;
             Console.WriteLine("progress: " + percentComplete + "%");
-            if (_cancelAtFirstProgress)
+            if (CancelAtFirstProgress)
             {
-                _cancelAtFirstProgress = false;
+                CancelAtFirstProgress = false;
                 Console.WriteLine("cancelling");
                 _output.CancelOutput();
             }
@@ -125,7 +127,7 @@ namespace Host
                     case "output" when file != null:
                     case "cancel" when file != null:
                     case "toaster" when file != null:
-                        host._cancelAtFirstProgress = command == "cancel";
+                        host.CancelAtFirstProgress = command == "cancel";
                         host.RunOutput(output.Output);
                         break;
                     default:
@@ -135,6 +137,7 @@ namespace Host
                 Console.WriteLine("clipboard: " + Clipboard.GetText());
                 if (command == "toaster")
                 {
+                    Console.WriteLine("toaster clicked");
                     output.ToasterClicked();
                 }
                 return 0;
@@ -142,6 +145,12 @@ namespace Host
             catch (COMException ex)
             {
                 Console.WriteLine("output failed: " + ex.Message);
+                return 1;
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                // Mono opens a URL only with a program that it finds for it.
+                Console.WriteLine("the URL could not be opened: " + ex.Message);
                 return 1;
             }
         }
