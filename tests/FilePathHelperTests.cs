@@ -60,11 +60,12 @@ namespace Tests
         [Fact]
         public void VideoGivesItsOwnFileAndOtherDocumentsNothing()
         {
-            string video = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "clip.mp4");
+            string video = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), Guid.NewGuid() + ".mp4");
             File.WriteAllText(video, "video");
 
             Assert.Equal(video, SharedPath(video, new List<string> { ".png" }));
             Assert.False(FilePathHelper.IsTempFile(video));
+            File.Delete(video);
             Assert.Equal("", SharedPath("notes.txt", null));
         }
     }
