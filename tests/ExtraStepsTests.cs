@@ -74,6 +74,15 @@ namespace Tests
         }
 
         [Fact]
+        public void RepeatedNameEndsTheProcessBeforeAnyRemoval()
+        {
+            Register(Release12_1);
+
+            Assert.NotEqual(0, Run(MsiexecDir, "ExtraStepsState=install", "ExtraStepsState=install"));
+            Assert.True(Directory.Exists(KeyDir(Release12_1)));
+        }
+
+        [Fact]
         public void FirstFailedRemovalStopsAndExitsOne()
         {
             Register(Release12_1);
