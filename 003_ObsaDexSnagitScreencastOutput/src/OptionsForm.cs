@@ -168,7 +168,7 @@ namespace ObsaDex.Snagit.ScreencastOutput
         {
             // Reloading first keeps what the sign-in form saved.
             Preferences.ReadXMLPrefs();
-            if (_folderCombo.SelectedItem != null && (string)_folderCombo.SelectedItem != Resources.LOADING_DOT_DOT)
+            if (_folderCombo.SelectedItem != null)
             {
                 Preferences.DefaultFolder = (string)_folderCombo.SelectedItem;
             }
