@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using CommonUtilAssembly;
@@ -142,15 +141,16 @@ namespace Host
                 }
                 return 0;
             }
-            catch (COMException ex)
-            {
-                Console.WriteLine("output failed: " + ex.Message);
-                return 1;
-            }
             catch (System.ComponentModel.Win32Exception ex)
             {
-                // Mono opens a URL only with a program that it finds for it.
+                // Mono on this platform does not open a URL.
                 Console.WriteLine("the URL could not be opened: " + ex.Message);
+                return 1;
+            }
+            catch (Exception ex)
+            {
+                // A COM host gets any exception of the plug-in's call as a failure HRESULT.
+                Console.WriteLine("output failed: " + ex.Message);
                 return 1;
             }
         }
