@@ -147,6 +147,18 @@ namespace Server
         {
             Need(request, "api_key");
             string method = Need(request, "method");
+            // A body (an upload's) is read before the lock, so that other calls go on while it comes in.
+            var body = new byte[request.ContentLength64];
+            int read = 0;
+            while (read < body.Length)
+            {
+                int chunk = request.InputStream.Read(body, read, body.Length - read);
+                if (chunk == 0)
+                {
+                    throw new ServiceException("IncompleteRequest", "The upload ended early.");
+                }
+                read += chunk;
+            }
             lock (Accounts)
             {
                 if (method == "auth.getCode")
@@ -189,17 +201,7 @@ namespace Server
                         {
                             throw new ServiceException("TheFolderDoesNotExist", "The folder does not exist.");
                         }
-                        var media = new Media { FileName = Need(request, "file_name"), Bytes = new byte[request.ContentLength64] };
-                        int read = 0;
-                        while (read < media.Bytes.Length)
-                        {
-                            int chunk = request.InputStream.Read(media.Bytes, read, media.Bytes.Length - read);
-                            if (chunk == 0)
-                            {
-                                throw new ServiceException("IncompleteRequest", "The upload ended early.");
-                            }
-                            read += chunk;
-                        }
+                        var media = new Media { FileName = Need(request, "file_name"), Bytes = body };
                         string id = Guid.NewGuid().ToString("N");
                         string url = _root + "media/" + id + "/" + Uri.EscapeDataString(media.FileName);
                         lock (Uploads)
