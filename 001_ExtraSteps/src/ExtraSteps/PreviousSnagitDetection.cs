@@ -59,18 +59,19 @@ namespace ExtraSteps
         private const string HKLMUninstallRegKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\";
 
         /// <summary>
-        /// True only if an uninstall entry for this product code exists in the 32-bit registry view
-        /// and has an UninstallString value. A missing key or value gives false, so an absent
-        /// release is skipped rather than treated as a failure.
+        /// True only if an uninstall entry for this product code exists in the 32-bit registry view,
+        /// or else in the 64-bit one, and has an UninstallString value. A missing key or value gives
+        /// false, so an absent release is skipped rather than treated as a failure.
         /// </summary>
         private static Boolean CheckForUninstallString(string productCode)
         {
-            using (var localKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32) ??
-                                  Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+            using (var localKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32))
+            using (var localKey64 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
             {
                 // The key name is the braced product code appended to the Uninstall path, so the
                 // codes in the list must keep their braces.
-                using (var productKey = localKey.OpenSubKey(HKLMUninstallRegKey + productCode))
+                using (var productKey = localKey.OpenSubKey(HKLMUninstallRegKey + productCode) ??
+                                        localKey64.OpenSubKey(HKLMUninstallRegKey + productCode))
                 {
                     if (productKey != null)
                     {
@@ -95,21 +96,23 @@ namespace ExtraSteps
             {
                 if (CheckForUninstallString(productCode))
                 {
-                    var process = new Process();
-                    process.StartInfo.FileName = "msiexec.exe";
-                    // /X removes the product and /qn runs with no UI, so nothing can prompt the
-                    // user while the bundle waits.
-                    process.StartInfo.Arguments = "/X " + productCode + " /qn";
-                    process.StartInfo.UseShellExecute = false;
-                    process.StartInfo.Verb = "runas";
-                    process.Start();
-                    // Blocks until msiexec finishes so ExitCode is valid and removals never
-                    // overlap.
-                    process.WaitForExit();
-
-                    if (process.ExitCode != 0)
+                    using (var process = new Process())
                     {
-                        return false;
+                        process.StartInfo.FileName = "msiexec.exe";
+                        // /X removes the product and /qn runs with no UI, so nothing can prompt the
+                        // user while the bundle waits.
+                        process.StartInfo.Arguments = "/X " + productCode + " /qn";
+                        process.StartInfo.UseShellExecute = false;
+                        process.StartInfo.Verb = "runas";
+                        process.Start();
+                        // Blocks until msiexec finishes so ExitCode is valid and removals never
+                        // overlap.
+                        process.WaitForExit();
+
+                        if (process.ExitCode != 0)
+                        {
+                            return false;
+                        }
                     }
                 }
             }
