@@ -121,13 +121,15 @@ namespace ObsaDex.Snagit.ScreencastOutput
 
         private void _signInLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            var loginForm = new LoginForm(true);
-            if (loginForm.ShowDialog(this) == DialogResult.OK)
+            using (var loginForm = new LoginForm(true))
             {
-                _user.Account = new AccountIdentifier(loginForm.Email, AccountIdentifier.IdentifierType.Email);
-                _user.AuthCode = loginForm.AuthCode;
-                ShowAccount();
-                LoadFolders();
+                if (loginForm.ShowDialog(this) == DialogResult.OK)
+                {
+                    _user.Account = new AccountIdentifier(loginForm.Email, AccountIdentifier.IdentifierType.Email);
+                    _user.AuthCode = loginForm.AuthCode;
+                    ShowAccount();
+                    LoadFolders();
+                }
             }
         }
 

@@ -203,8 +203,10 @@ namespace ObsaDex.Snagit.ScreencastOutput
             }
             // The dialog is parented to the host's top-level window when the host is known, and
             // has no owner otherwise.
-            OptionsForm optionF = new OptionsForm(account, user, _iSnagit != null ? (IntPtr)_iSnagit.TopLevelHWnd : IntPtr.Zero);
-            optionF.ShowDialog();
+            using (OptionsForm optionF = new OptionsForm(account, user, _iSnagit != null ? (IntPtr)_iSnagit.TopLevelHWnd : IntPtr.Zero))
+            {
+                optionF.ShowDialog();
+            }
         }
 
         #endregion IPackageOptions
@@ -264,19 +266,23 @@ namespace ObsaDex.Snagit.ScreencastOutput
                 {
                     if (Preferences.CreatedSnagitFolder)
                     {
-                        LoginForm loginF = new LoginForm(false);
-                        if (loginF.ShowDialog() != DialogResult.OK)
-                            return;
-                        email = loginF.Email;
-                        authCode = loginF.AuthCode;
+                        using (LoginForm loginF = new LoginForm(false))
+                        {
+                            if (loginF.ShowDialog() != DialogResult.OK)
+                                return;
+                            email = loginF.Email;
+                            authCode = loginF.AuthCode;
+                        }
                     }
                     else
                     {
-                        FirstForm f = new FirstForm();
-                        if (f.ShowDialog() != DialogResult.OK)
-                            return;
-                        email = f.Email;
-                        authCode = f.AuthCode;
+                        using (FirstForm f = new FirstForm())
+                        {
+                            if (f.ShowDialog() != DialogResult.OK)
+                                return;
+                            email = f.Email;
+                            authCode = f.AuthCode;
+                        }
                     }
 
                     account = new AccountIdentifier(email, AccountIdentifier.IdentifierType.Email);
@@ -586,9 +592,8 @@ namespace ObsaDex.Snagit.ScreencastOutput
         }
 
         /// <summary>
-        /// Every exception is turned into false here. The ScreencastException and WebException
-        /// handlers in _sendButton_Click therefore only see failures from the calls made after this
-        /// one.
+        /// A wrong e-mail or password (AccessDenied) is turned into false here. Any other failure
+        /// reaches the ScreencastException and WebException handlers in _sendButton_Click.
         /// </summary>
         private bool LoginCorrect(out string authCode)
         {
@@ -603,7 +608,7 @@ namespace ObsaDex.Snagit.ScreencastOutput
                 _loginErrorLabel.Visible = false;
                 return true;
             }
-            catch (Exception)
+            catch (ScreencastException ex) when (ex.Code == ScreencastException.ErrorCode.AccessDenied)
             {
                 return false;
             }
