@@ -1,7 +1,8 @@
 using System;
 using System.Linq;
-using System.Security.Principal;
 using System.Diagnostics;
+
+using SnagitBA;
 
 namespace ExtraSteps
 {
@@ -11,23 +12,23 @@ namespace ExtraSteps
         static string[] PreviousSnagitVersions =
         {
             // Snagit 12 GOLD.
-            "{B298CE4A-880B-4D6E-8987-2D8A616BF568}",
+            Constants.ProductCode12,
             // Snagit 12.1
-            "{A232C484-23B5-4A2E-A317-A70EA1D1230D}",
+            Constants.ProductCode12_1,
             // Snagit 12.2
-            "{FDEC2BE1-5F84-4249-943B-4364251A56BE}",
+            Constants.ProductCode12_2,
             // Snagit 12.2.1 32bit
-            "{8E6DE599-17F0-431F-8D72-EF684397DAD5}",
+            Constants.ProductCode12_2_1,
             // Snagit 12.2.1 64bit
-            "{979028FC-2DBF-4BB4-A9EC-4627A9D63D50}",
+            Constants.ProductCode12_2_2,
             // Snagit 12.3
-            "{8E2CE66E-841B-444F-8A98-4B4D98863950}",
+            Constants.ProductCode12_3,
             // Snagit 12.3.1 32bit
-            "{BCD4C446-A778-4B65-B9BC-2360ED5AA5E3}",
+            Constants.ProductCode12_3_1,
             // Snagit 12.3.1 64bit
-            "{588591F5-74D7-4646-87C5-6A07E526F303}",
+            Constants.ProductCode12_3_2,
             // Snagit 12.4
-            "{BDFD9ADC-3F97-4A8A-A533-987B21776449}"
+            Constants.ProductCode12_4
         };
 
         /// <summary>
@@ -45,7 +46,6 @@ namespace ExtraSteps
                 if (false == status)
                 {
                     // Stop uninstalling previous Snagit versions if we fail one.
-                    status = false;
                     break;
                 }
             }

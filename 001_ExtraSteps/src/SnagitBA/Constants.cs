@@ -132,8 +132,7 @@ namespace SnagitBA
         // Snagit old version Product Codes.
         public const string ProductCode12 =   "{B298CE4A-880B-4D6E-8987-2D8A616BF568}";
         /// <summary>
-        /// These values must stay identical to the list in PreviousSnagitDetection, which holds its
-        /// own copy rather than reading these constants.
+        /// PreviousSnagitDetection removes the releases whose codes are listed here.
         /// </summary>
         public const string ProductCode12_1 = "{A232C484-23B5-4A2E-A317-A70EA1D1230D}";
         public const string ProductCode12_2 = "{FDEC2BE1-5F84-4249-943B-4364251A56BE}";
