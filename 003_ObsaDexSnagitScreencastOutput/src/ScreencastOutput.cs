@@ -179,7 +179,7 @@ namespace ObsaDex.Snagit.ScreencastOutput
 
         #endregion IOutputMenu
 
-        #region
+        #region IPackageOptions
 
         /// <summary>
         /// Implements IPackageOptions.ShowPackageOptionsUI. This member is required.
@@ -337,7 +337,7 @@ namespace ObsaDex.Snagit.ScreencastOutput
             // otherwise.
             _uploader.SetStatusReporter(
                 _iSnagit as ISnagitStatusReporterOutput,
-                _iSnagit is ISnagIt2 && (_iSnagit as ISnagIt2).IsFromEditor);
+                _iSnagit is ISnagIt2 snagit2 && snagit2.IsFromEditor);
             _uploader.Upload(filePath, clipboardType, isVideo);
         }
 
