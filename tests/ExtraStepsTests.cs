@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 1: ExtraSteps.exe run by mono, with its own registry folder (MONO_REGISTRY_PATH) and PATH.
+    /// ExtraSteps.exe run by mono, with its own registry folder (MONO_REGISTRY_PATH) and PATH.
     /// </summary>
     public class ExtraStepsTests : IDisposable
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 2: FilePathHelper on a document that the host stand-in makes from a file.
+    /// FilePathHelper on a document that the host stand-in makes from a file.
     /// </summary>
     public class FilePathHelperTests
     {

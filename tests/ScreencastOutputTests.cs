@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 3 to 10: the output plug-in as the host stand-in loads and calls it, against the server stand-in.
+    /// The output plug-in as the host stand-in loads and calls it, against the server stand-in.
     /// </summary>
     [Collection("server")]
     public class ScreencastOutputTests : IDisposable
